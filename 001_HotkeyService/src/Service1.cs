@@ -26,6 +26,8 @@ namespace HotkeyService
                 outlog.WriteEntry("Service start");
                 inlog.WriteEntry("Service start");
                 inlog.EnableRaisingEvents = true;
+                inlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
+                outlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
             }
             catch (Exception ex)
             {
@@ -44,8 +46,6 @@ namespace HotkeyService
                 EventLog.CreateEventSource(outlog.Source, outlog.Log);
             }
 
-            inlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
-            outlog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 0);
             inlog.EntryWritten += new EntryWrittenEventHandler(inlog_EntryWritten);
         }
 

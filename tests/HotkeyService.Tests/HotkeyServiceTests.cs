@@ -1,0 +1,149 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace HotkeyService.Tests
+{
+    public class HotkeyServiceTests
+    {
+        [Fact]
+        public void StartWritesServiceStartAndKeepsRunning()
+        {
+            using (RunningService service = new RunningService())
+            {
+                Assert.NotNull(service.WaitFor("Service start"));
+                Assert.False(service.HasExited);
+            }
+        }
+
+        [Fact]
+        public void StartWmiAnswersStarted()
+        {
+            using (RunningService service = new RunningService())
+            {
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor("Start WMI"));
+                Assert.NotNull(service.WaitFor("s^w_arg0"));
+            }
+        }
+
+        [Fact]
+        public void StartWmiWithoutFirmwareWritesOnlyTheError()
+        {
+            using (RunningService service = new RunningService(withDevice: false))
+            {
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor(e => e.Message.Contains(service.Device)));
+                Assert.DoesNotContain(service.OutLog(), e => e.Message.Trim() == "s^w_arg0");
+            }
+        }
+
+        [Fact]
+        public void ReadAnswersTheFirmwareValue()
+        {
+            using (RunningService service = new RunningService())
+            {
+                File.WriteAllText(Path.Combine(service.Device, "GetCPUtemp"), "45");
+                service.Send("w_arg0");
+                service.Send("w_arg2");
+                Assert.NotNull(service.WaitFor("s^r_arg2^45"));
+            }
+        }
+
+        [Fact]
+        public void WriteHandsTheDataToTheFirmware()
+        {
+            using (RunningService service = new RunningService())
+            {
+                uint color = (1u << 24) | (255u << 16) | 16u;
+                uint ram = (0x12u << 16) | 0x3456u;
+                service.Send("w_arg0");
+                service.Send("w_arg67^" + color);
+                service.Send("w_arg103^" + ram);
+                Assert.NotNull(service.WaitFor("s^w_arg67^" + color));
+                Assert.NotNull(service.WaitFor("s^w_arg103^" + 0x3456u));
+                Assert.Equal(color.ToString(), File.ReadAllText(Path.Combine(service.Device, "SetColorKey")));
+                Assert.Equal("18", File.ReadAllText(Path.Combine(service.Device, "SetH2RAMIndex")));
+                Assert.Equal("13398", File.ReadAllText(Path.Combine(service.Device, "WritetH2RAM")));
+            }
+        }
+
+        [Fact]
+        public void HotkeyEventReportsItsId()
+        {
+            using (RunningService service = new RunningService())
+            {
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor("s^w_arg0"));
+                File.WriteAllText(Path.Combine(service.Device, "GetEvent"), "130");
+                service.Raise("GARNELIA_EVENT", "");
+                Assert.NotNull(service.WaitFor("Arg001^130"));
+            }
+        }
+
+        [Fact]
+        public void StopWmiAnswersStopped()
+        {
+            using (RunningService service = new RunningService())
+            {
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor("s^w_arg0"));
+                service.Send("w_arg1");
+                Assert.NotNull(service.WaitFor("Stop WMI"));
+                Assert.NotNull(service.WaitFor("s^w_arg1"));
+            }
+        }
+
+        [Fact]
+        public void RunProgramStartsItOrReportsFail()
+        {
+            using (RunningService service = new RunningService())
+            {
+                string script = Path.Combine(service.Root, "run.sh");
+                File.WriteAllText(script, "#!/bin/sh\ntouch " + Path.Combine(service.Root, "ran") + "\n");
+                Process.Start("chmod", "+x " + script).WaitForExit();
+                string windowsPath = script.Replace('/', '\\');
+
+                service.Send("w_arg0");
+                service.Send("w_arg255^" + windowsPath);
+                service.Send("w_arg255^" + windowsPath + ".missing");
+                Assert.NotNull(service.WaitFor("s^w_arg255^" + windowsPath));
+                Assert.NotNull(service.WaitFor("s^w_arg255^" + windowsPath + ".missing^fail"));
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(service.Root, "ran")), 10000));
+            }
+        }
+
+        [Fact]
+        public void PowerEventsAreReported()
+        {
+            using (RunningService service = new RunningService())
+            {
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor("s^w_arg0"));
+                service.Raise("Win32_PowerManagementEvent", "EventType=4");
+                Assert.NotNull(service.WaitFor("Suspend"));
+                service.Raise("Win32_PowerManagementEvent", "EventType=7");
+                Assert.NotNull(service.WaitFor("Resume"));
+                service.Raise("Win32_ComputerShutdownEvent", "Type=1");
+                Assert.NotNull(service.WaitFor("Shutdown"));
+                Assert.NotNull(service.WaitFor("Stop WMI"));
+            }
+        }
+
+        [Fact]
+        public void BadCommandsReportTheirError()
+        {
+            using (RunningService service = new RunningService())
+            {
+                service.Send("w_arg2");
+                Assert.NotNull(service.WaitFor(e => e.EntryType == EventLogEntryType.FailureAudit));
+                service.Send("w_arg0");
+                Assert.NotNull(service.WaitFor("s^w_arg0"));
+                service.Send("w_arg20^abc");
+                Assert.NotNull(service.WaitFor(e => e.EntryType == EventLogEntryType.FailureAudit && e.Message.Contains("format")));
+            }
+        }
+    }
+}
