@@ -71,6 +71,24 @@ namespace HotkeyService.Tests
         }
 
         [Fact]
+        public void CombinedCasesWriteThenReadOrRun()
+        {
+            using (RunningService service = new RunningService())
+            {
+                File.WriteAllText(Path.Combine(service.Device, "GetH2RAMData"), "7");
+                File.WriteAllText(Path.Combine(service.Device, "Aero"), "1");
+                service.Send("w_arg0");
+                service.Send("w_arg94^5");
+                service.Send("w_arg74");
+                Assert.NotNull(service.WaitFor("s^r_arg94^7"));
+                Assert.Equal("5", File.ReadAllText(Path.Combine(service.Device, "SetH2RAMIndex")));
+                Assert.NotNull(service.WaitFor("s^r_arg74^1"));
+                // Aero on: aero.exe is run to turn it off; no folder here holds it.
+                Assert.NotNull(service.WaitFor("s^w_arg255^aero.exe^0^fail"));
+            }
+        }
+
+        [Fact]
         public void HotkeyEventReportsItsId()
         {
             using (RunningService service = new RunningService())
