@@ -18,8 +18,9 @@ namespace HotkeyService
                 };
                 ServiceBase.Run(ServicesToRun);
             }
-            catch
+            catch (System.Exception ex)
             {
+                System.Diagnostics.EventLog.WriteEntry("PowerBIOSServer_Out", ex.Message, System.Diagnostics.EventLogEntryType.Error);
             }
         }
     }

@@ -45,13 +45,7 @@ namespace HotkeyService
                 outlog.Source = "PowerBIOSServer_Out";
                 outlog.Log = "OutLog";
 
-                strMyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(typeof(Talk2Wmi)).CodeBase);
-
-                String str = "file:\\";
-                if (strMyPath.Contains(str))
-                {
-                    strMyPath = strMyPath.Substring(str.Length, strMyPath.Length - str.Length);
-                }
+                strMyPath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetAssembly(typeof(Talk2Wmi)).CodeBase).LocalPath);
 
                 // wmi event handle
                 WqlEventQuery query1 = new WqlEventQuery("Win32_PowerManagementEvent");
@@ -65,8 +59,9 @@ namespace HotkeyService
                 shutdwonWatcher.Start();
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                outlog.WriteEntry(ex.Message);
             }
         }
         void shutdwonWatcher_EventArrived(object sender, EventArrivedEventArgs e)
@@ -82,7 +77,7 @@ namespace HotkeyService
                     case 1://Shutdown
                         outlog.WriteEntry("Shutdown");
                         shutdwonWatcher.Stop();
-                        watcher.Stop();
+                        watcher?.Stop();
                         sleepWatcher.Stop();
                         outlog.WriteEntry("Stop WMI");
                         break;
@@ -135,6 +130,7 @@ namespace HotkeyService
                         watcher.EventArrived += new EventArrivedEventHandler(watcher_EventArrived);
 
                         watcher.Start();
+                        sleepWatcher.Start();
                         outlog.WriteEntry("Start WMI");
                         outlog.WriteEntry("s^w_arg0");
                         startWmi = true;
@@ -156,7 +152,7 @@ namespace HotkeyService
         {
             try
             {
-                outParams = classInstance.InvokeMethod("GetEvent", null, null);
+                ManagementBaseObject outParams = classInstance.InvokeMethod("GetEvent", null, null);
 
                 string eventid = outParams["Data"].ToString();
                 outlog.WriteEntry("Arg001^"+eventid, EventLogEntryType.Information);
@@ -365,7 +361,7 @@ namespace HotkeyService
                         break;
                     case "65":
                         bRet = InvokeMethod(arg2, data, "SetXPBrightness");
-                        bRet = ExecMethod(arg2, "SetXPBrightness");
+                        bRet = ExecMethod(arg2, "GetCurrentBrightness");
                         break;
                     case "66":
                         bRet = InvokeMethod(arg2, data, "Set3G");
@@ -572,22 +568,22 @@ namespace HotkeyService
                     strVal = exe;
                 }
 
-                if (FindFile(strVal, out finalpath))
+                if (FindFile(strVal, out finalpath) && InSearchFolder(finalpath))
                 {
                     Wow64EnableWow64FsRedirection(false);
 
-                    System.Diagnostics.Process myproc = new System.Diagnostics.Process();
+                    using (System.Diagnostics.Process myproc = new System.Diagnostics.Process())
+                    {
+                        myproc.StartInfo.FileName = finalpath;
+                        if (strKey != "")
+                            myproc.StartInfo.Arguments = strKey;
 
+                        myproc.StartInfo.CreateNoWindow = true;
+                        myproc.StartInfo.UseShellExecute = true;
+                        myproc.StartInfo.Verb = "runas";
 
-                    myproc.StartInfo.FileName = finalpath;
-                    if (strKey != "")
-                        myproc.StartInfo.Arguments = strKey;
-
-                    myproc.StartInfo.CreateNoWindow = true;
-                    myproc.StartInfo.UseShellExecute = true;
-                    myproc.StartInfo.Verb = "runas";
-
-                    myproc.Start();
+                        myproc.Start();
+                    }
 
                     Wow64EnableWow64FsRedirection(true);
 
@@ -658,6 +654,13 @@ namespace HotkeyService
             finalpath = "";            
             return false;
         }
+        // Only a program in the folders that FindFile searches is started: the service's own, or the system's.
+        Boolean InSearchFolder(string path)
+        {
+            string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
+            return new[] { strMyPath, System.Environment.GetFolderPath(System.Environment.SpecialFolder.System),
+                System.Environment.GetFolderPath(System.Environment.SpecialFolder.SystemX86) }.Contains(folder, StringComparer.OrdinalIgnoreCase);
+        }
         public Boolean StopWatchWmi()
         {
             try
@@ -668,6 +671,7 @@ namespace HotkeyService
                     sleepWatcher.Stop();
                     outlog.WriteEntry("Stop WMI", EventLogEntryType.SuccessAudit);
                     outlog.WriteEntry("s^w_arg1");
+                    startWmi = false;
                 }
 
                 return true;

@@ -128,8 +128,10 @@ namespace System.Management
         {
         }
 
+        // Like WMI's, a new Start cancels the subscription that is running.
         public void Start()
         {
+            Stop();
             timer = new Timer(Poll, null, 100, 100);
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -102,7 +103,7 @@ namespace HotkeyService.Tests
         }
 
         [Fact]
-        public void StopWmiAnswersStopped()
+        public void StopWmiAnswersStoppedAndStartsAgain()
         {
             using (RunningService service = new RunningService())
             {
@@ -111,25 +112,46 @@ namespace HotkeyService.Tests
                 service.Send("w_arg1");
                 Assert.NotNull(service.WaitFor("Stop WMI"));
                 Assert.NotNull(service.WaitFor("s^w_arg1"));
+
+                // Started again, it reports hotkey and power events again.
+                service.Send("w_arg0");
+                File.WriteAllText(Path.Combine(service.Device, "GetEvent"), "129");
+                service.Raise("GARNELIA_EVENT", "");
+                service.Raise("Win32_PowerManagementEvent", "EventType=4");
+                Assert.NotNull(service.WaitFor("Arg001^129"));
+                Assert.NotNull(service.WaitFor("Suspend"));
             }
         }
 
         [Fact]
-        public void RunProgramStartsItOrReportsFail()
+        public void RunProgramStartsItFromTheServiceFolderOnly()
         {
             using (RunningService service = new RunningService())
             {
-                string script = Path.Combine(service.Root, "run.sh");
-                File.WriteAllText(script, "#!/bin/sh\ntouch " + Path.Combine(service.Root, "ran") + "\n");
-                Process.Start("chmod", "+x " + script).WaitForExit();
-                string windowsPath = script.Replace('/', '\\');
-
-                service.Send("w_arg0");
-                service.Send("w_arg255^" + windowsPath);
-                service.Send("w_arg255^" + windowsPath + ".missing");
-                Assert.NotNull(service.WaitFor("s^w_arg255^" + windowsPath));
-                Assert.NotNull(service.WaitFor("s^w_arg255^" + windowsPath + ".missing^fail"));
-                Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(service.Root, "ran")), 10000));
+                string beside = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "run.sh");
+                string outside = Path.Combine(service.Root, "run.sh");
+                foreach (string script in new[] { beside, outside })
+                {
+                    File.WriteAllText(script, "#!/bin/sh\ntouch " + Path.Combine(service.Root, "ran") + "$1\n");
+                    Process.Start("chmod", "+x " + script).WaitForExit();
+                }
+                string outsidePath = outside.Replace('/', '\\');
+                try
+                {
+                    service.Send("w_arg0");
+                    service.Send("w_arg255^run.sh^1");
+                    service.Send("w_arg255^missing.sh");
+                    service.Send("w_arg255^" + outsidePath + "^2");
+                    Assert.NotNull(service.WaitFor("s^w_arg255^run.sh^1"));
+                    Assert.NotNull(service.WaitFor("s^w_arg255^missing.sh^fail"));
+                    Assert.NotNull(service.WaitFor("s^w_arg255^" + outsidePath + "^2^fail"));
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(Path.Combine(service.Root, "ran1")), 10000));
+                    Assert.False(File.Exists(Path.Combine(service.Root, "ran2")));
+                }
+                finally
+                {
+                    File.Delete(beside);
+                }
             }
         }
 
