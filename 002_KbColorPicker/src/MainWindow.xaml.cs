@@ -153,11 +153,11 @@ namespace KbColorPicker
             //let exist window to top if open new window
             foreach (Process p in Process.GetProcesses())
             {
-                if (p.ProcessName.Contains("KbColorPicker"))
+                if (p.ProcessName.Contains("KbColorPicker") && p.Id != Process.GetCurrentProcess().Id)
                 {
-                    // The loop ends at the first process whose name contains "KbColorPicker"; the
-                    // window is also restored to Normal.
-                    IntPtr h = p.Handle;
+                    // The loop ends at the first other process whose name contains "KbColorPicker";
+                    // the window is also restored to Normal.
+                    IntPtr h = p.MainWindowHandle;
                     SetForegroundWindow(h);
 
                     WindowState = WindowState.Normal;
@@ -795,6 +795,7 @@ namespace KbColorPicker
             // Reads the on-screen pixel under the pointer from a desktop capture, so the shown
             // value is whatever the wheel image draws there.
             System.Drawing.Color _color = img.GetPixel(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
+            img.Dispose();
             lbl_curr_R.Content = _color.R.ToString();
             lbl_curr_G.Content = _color.G.ToString();
             lbl_curr_B.Content = _color.B.ToString();
@@ -904,6 +905,7 @@ namespace KbColorPicker
         {
             System.Drawing.Bitmap img = win32api.GetDesktop();
             System.Drawing.Color _color = img.GetPixel(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
+            img.Dispose();
             lbl_curr_R.Content = _color.R.ToString();
             lbl_curr_G.Content = _color.G.ToString();
             lbl_curr_B.Content = _color.B.ToString();
@@ -1133,6 +1135,7 @@ namespace KbColorPicker
         {
             System.Drawing.Bitmap img = win32api.GetDesktop();
             System.Drawing.Color _color = img.GetPixel(System.Windows.Forms.Cursor.Position.X, System.Windows.Forms.Cursor.Position.Y);
+            img.Dispose();
             // Alpha from the capture is kept. The colour goes to the current zone and set, and
             // into kbset.
             System.Windows.Media.Color nowColor = System.Windows.Media.Color.FromArgb(_color.A, _color.R, _color.G, _color.B);
@@ -1728,7 +1731,7 @@ namespace KbColorPicker
             try
             {
                 //Tp Color
-                String _sTmp = Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "SupportTpColor", "").ToString();
+                String _sTmp = Convert.ToString(Registry.GetValue(@"HKEY_CURRENT_USER\Software\hotkey\", "SupportTpColor", ""));
                 if(_sTmp!="")
                 {
                     int _iTmp = System.Convert.ToInt32(_sTmp);
