@@ -54,8 +54,8 @@ namespace HotkeyService
             string input = e.Entry.Message.ToLower();
             string strKey = "w_arg";
             int nIndex = input.IndexOf("^");
-            string value1;
-            string value2;
+            string arg;
+            string data;
 
             try
             {
@@ -73,14 +73,14 @@ namespace HotkeyService
                 {
                     if (input.Contains("^"))
                     {
-                        value1 = input.Substring(strKey.Length, nIndex - strKey.Length);
-                        value2 = input.Substring(nIndex + 1, input.Length - nIndex - 1);
-                        wmi.ExecuteWMI(value1, value2);
+                        arg = input.Substring(strKey.Length, nIndex - strKey.Length);
+                        data = input.Substring(nIndex + 1, input.Length - nIndex - 1);
+                        wmi.ExecuteWMI(arg, data);
                     }
                     else
                     {
-                        value1 = input.Substring(strKey.Length, input.Length - strKey.Length);
-                        wmi.ExecuteWMI(value1, "");
+                        arg = input.Substring(strKey.Length, input.Length - strKey.Length);
+                        wmi.ExecuteWMI(arg, "");
                     }
                 }
             }

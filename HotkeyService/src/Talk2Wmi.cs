@@ -13,7 +13,7 @@ namespace HotkeyService
         ManagementObject classInstance;
         ManagementEventWatcher watcher;
         ManagementEventWatcher sleepWatcher;
-        ManagementEventWatcher shutdwonWatcher;
+        ManagementEventWatcher shutdownWatcher;
         ManagementBaseObject outParams, inParams;
         Boolean startWmi = false;
         private EventLog outlog = new EventLog();
@@ -54,9 +54,9 @@ namespace HotkeyService
                 sleepWatcher.Start();
 
                 WqlEventQuery query2 = new WqlEventQuery("Win32_ComputerShutdownEvent");
-                shutdwonWatcher = new ManagementEventWatcher(query2);
-                shutdwonWatcher.EventArrived += new EventArrivedEventHandler(shutdwonWatcher_EventArrived);
-                shutdwonWatcher.Start();
+                shutdownWatcher = new ManagementEventWatcher(query2);
+                shutdownWatcher.EventArrived += new EventArrivedEventHandler(shutdownWatcher_EventArrived);
+                shutdownWatcher.Start();
 
             }
             catch (Exception ex)
@@ -64,7 +64,7 @@ namespace HotkeyService
                 outlog.WriteEntry(ex.Message);
             }
         }
-        void shutdwonWatcher_EventArrived(object sender, EventArrivedEventArgs e)
+        void shutdownWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
             try
             {
@@ -76,7 +76,7 @@ namespace HotkeyService
                         break;
                     case 1://Shutdown
                         outlog.WriteEntry("Shutdown");
-                        shutdwonWatcher.Stop();
+                        shutdownWatcher.Stop();
                         watcher?.Stop();
                         sleepWatcher.Stop();
                         outlog.WriteEntry("Stop WMI");
@@ -123,7 +123,7 @@ namespace HotkeyService
                     try
                     {
                         classInstance = new ManagementObject("root\\WMI","GARNELIA_GET.InstanceName='ACPI\\PNP0C14\\0_0'",null);
-                        ManagementScope scope = new ManagementScope(string.Format("root\\WMI"));
+                        ManagementScope scope = new ManagementScope("root\\WMI");
                         scope.Connect();
                         WqlEventQuery query = new WqlEventQuery("SELECT * FROM GARNELIA_EVENT");
                         watcher = new ManagementEventWatcher(scope, query);
@@ -480,11 +480,11 @@ namespace HotkeyService
                         bRet = InvokeMethod(arg2, data, "TalkECVolume");
                         break;
                     case "103":
-                        uint tempdata1, tempdata2;
-                        tempdata1 = Convert.ToUInt32(data) >> 16;
-                        tempdata2 = Convert.ToUInt32(data) & 0x0000FFFF;
-                        bRet = InvokeMethod(arg2, tempdata1.ToString(), "SetH2RAMIndex");
-                        bRet = InvokeMethod(arg2, tempdata2.ToString(), "WritetH2RAM");
+                        uint index, value;
+                        index = Convert.ToUInt32(data) >> 16;
+                        value = Convert.ToUInt32(data) & 0x0000FFFF;
+                        bRet = InvokeMethod(arg2, index.ToString(), "SetH2RAMIndex");
+                        bRet = InvokeMethod(arg2, value.ToString(), "WritetH2RAM");
                         break;
                     case "104":
                         bRet = InvokeMethod(arg2, data, "TalkECTime");
@@ -550,8 +550,8 @@ namespace HotkeyService
         }
         public Boolean ExecuteProcess(string exe)
         {
-            string strKey = "";
-            string strVal = "";
+            string strArgs = "";
+            string strExe = "";
             string finalpath = "";
             bool bRet = false;
 
@@ -560,23 +560,23 @@ namespace HotkeyService
                 if (exe.Contains("^"))
                 {
                     int nIndex = exe.IndexOf("^");
-                    strKey = exe.Substring(nIndex + 1, exe.Length - nIndex - 1);
-                    strVal = exe.Substring(0, nIndex);
+                    strArgs = exe.Substring(nIndex + 1, exe.Length - nIndex - 1);
+                    strExe = exe.Substring(0, nIndex);
                 }
                 else
                 {
-                    strVal = exe;
+                    strExe = exe;
                 }
 
-                if (FindFile(strVal, out finalpath) && InSearchFolder(finalpath))
+                if (FindFile(strExe, out finalpath) && InSearchFolder(finalpath))
                 {
                     Wow64EnableWow64FsRedirection(false);
 
                     using (System.Diagnostics.Process myproc = new System.Diagnostics.Process())
                     {
                         myproc.StartInfo.FileName = finalpath;
-                        if (strKey != "")
-                            myproc.StartInfo.Arguments = strKey;
+                        if (strArgs != "")
+                            myproc.StartInfo.Arguments = strArgs;
 
                         myproc.StartInfo.CreateNoWindow = true;
                         myproc.StartInfo.UseShellExecute = true;
