@@ -157,8 +157,7 @@ namespace KbColorPicker
                 {
                     // The loop ends at the first other process whose name contains "KbColorPicker";
                     // the window is also restored to Normal.
-                    IntPtr h = p.MainWindowHandle;
-                    SetForegroundWindow(h);
+                    SetForegroundWindow(p.MainWindowHandle);
 
                     WindowState = WindowState.Normal;
 
@@ -317,7 +316,7 @@ namespace KbColorPicker
         /// </summary>
         private void LoadUi()
         {
-            int iCurrecceSet = kbset.CurrentSet;
+            int iCurrentSet = kbset.CurrentSet;
             // CurrentSet is switched on each pass because FillColorValue2Lbl reads
             // kbset.CurrentSet, not the set argument. The saved set is restored after the loop.
             for (int i = 0; i < 3; i++)
@@ -337,7 +336,7 @@ namespace KbColorPicker
                     FillKbColor(kbset.KbColorTouchPad, 4, i);
                 }
             }
-            kbset.CurrentSet = iCurrecceSet;
+            kbset.CurrentSet = iCurrentSet;
             
             if (kbset.CurrentMode==1)
             {
@@ -1657,14 +1656,14 @@ namespace KbColorPicker
         private void im_keyboard_MouseMove(object sender, MouseEventArgs e)
         {
             System.Windows.Controls.Image _img = (System.Windows.Controls.Image)sender;
-            string[] ss = _img.Name.Split('_');
+            string[] _imgname = _img.Name.Split('_');
             // "im_keyboard_2_mid" splits with the zone at [2]. Hover ignores the selected zone so
             // its frame keeps its colour.
-            if (ss[2] == kbset.CurrentKb.ToString())
+            if (_imgname[2] == kbset.CurrentKb.ToString())
             {
                 return;
             }
-            switch (ss[2])
+            switch (_imgname[2])
             {
                 case "0":
                     // White is the hover highlight; im_keyboard_MouseDown restores the colour
@@ -1694,12 +1693,12 @@ namespace KbColorPicker
         private void im_keyboard_MouseLeave(object sender, MouseEventArgs e)
         {
             System.Windows.Controls.Image _img = (System.Windows.Controls.Image)sender;
-            string[] ss = _img.Name.Split('_');
-            if (ss[2] == kbset.CurrentKb.ToString())
+            string[] _imgname = _img.Name.Split('_');
+            if (_imgname[2] == kbset.CurrentKb.ToString())
             {
                 return;
             }
-            switch (ss[2])
+            switch (_imgname[2])
             {
                 case "0":
                     rect_keyboard_0_all_frame.Visibility = Visibility.Hidden;
@@ -1795,8 +1794,8 @@ namespace KbColorPicker
                 // nothing above threw.
                 foreach (System.Windows.Controls.Label _lbl in list_lbl_set)
                 {
-                    string[] _laheadarrary = _lbl.Name.Split('_');
-                    if (_laheadarrary[1] == "set" && _laheadarrary[3] == "4")
+                    string[] _lblname = _lbl.Name.Split('_');
+                    if (_lblname[1] == "set" && _lblname[3] == "4")
                     {
                         _lbl.Visibility = Visibility.Hidden;
                     }
